@@ -245,8 +245,8 @@ namespace BRADEDEX.Compression
         {
             // The trailing separator makes the prefix check match only whole directory names, so a
             // sibling such as "tmp2" does not pass as lying under "tmp".
-            string sRoot = Path.GetFullPath(BaseDir + "\\");
-            string sTarget = Path.GetFullPath(BaseDir + "\\" + EntryName);
+            string sRoot = Path.GetFullPath(BaseDir + Path.DirectorySeparatorChar);
+            string sTarget = Path.GetFullPath(BaseDir + Path.DirectorySeparatorChar + EntryName);
             // An entry name holding ".." or a rooted path resolves outside the directory; such an
             // entry throws instead of being written there.
             if (!sTarget.StartsWith(sRoot, StringComparison.OrdinalIgnoreCase))

@@ -6,9 +6,9 @@ using System.Text;
 namespace Client.Legacy
 {
     /// <summary>
-    /// Client for the update logging interface. Every call posts a form to one fixed address and
-    /// returns true only when the reply body is exactly the expected text; errors come back as
-    /// false, never as exceptions.
+    /// Client for the update logging interface. Every call posts a form to the address of the
+    /// LoggingInterface setting and returns true only when the reply body is exactly the expected
+    /// text; errors come back as false, never as exceptions.
     /// </summary>
     public class HttpLogging
     {
@@ -40,7 +40,7 @@ namespace Client.Legacy
             }
         }
 
-        private string _s_interface_address = "https://updates.example/interface.php";
+        private string _s_interface_address = Properties.Settings.Default.LoggingInterface;
 
         public HttpLogging(string username, string password)
         {
