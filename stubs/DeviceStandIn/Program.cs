@@ -3,6 +3,7 @@
 // and keeps it answering until the process is stopped.
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace DeviceStandIn
@@ -30,8 +31,9 @@ namespace DeviceStandIn
                 RefuseChunk = int.Parse(Option("refuse-chunk", "-1"))
             };
             device.Start();
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => device.Dispose();
-            Console.CancelKeyPress += (sender, e) => device.Dispose();
+            // Stopping the process removes the port's link and announcement.
+            using PosixSignalRegistration interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, context => device.Dispose());
+            using PosixSignalRegistration terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => device.Dispose());
             Console.WriteLine("Device stand-in " + Option("type", "BRADEDEX_M3") + " on COM" + Option("port", "7"));
             Thread.Sleep(Timeout.Infinite);
         }

@@ -89,6 +89,7 @@ namespace ServerStandIn
                 {
                     AlivePings.Add(context.Request.QueryString["version"]);
                 }
+                Console.WriteLine("alive " + context.Request.QueryString["version"]);
                 answer = "alive=true";
             }
             else if (path.Length == 1 && path[0] == "interface.php" && context.Request.HttpMethod == "POST")

@@ -21,7 +21,7 @@ namespace Client.Business
         /// </summary>
         public static string GetProductDir()
         {
-            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "BRADEDEX", "DeviceDownload");
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "BRADEDEX", "DeviceDownload");
             Directory.CreateDirectory(dir);
             return dir;
         }
