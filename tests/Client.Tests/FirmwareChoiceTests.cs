@@ -42,18 +42,13 @@ namespace Client.Tests
         /// </summary>
         private static void Package(Catalogue.UpdateInfo updateInfo)
         {
-            string dir = Helper.GetFirmwareDir("BRADEDEX_M3");
-            foreach (string old in Directory.GetFiles(dir))
-            {
-                File.Delete(old);
-            }
-            using (ZipArchive zip = ZipFile.Open(Path.Combine(dir, "BRADEDEX_M3_2026-12-01.zip"), ZipArchiveMode.Create))
+            using (ZipArchive zip = ZipFile.Open(Path.Combine(Helper.GetFirmwareDir("BRADEDEX_M2"), "BRADEDEX_M2_2026-12-01.zip"), ZipArchiveMode.Create))
             {
                 using (Stream catalogue = zip.CreateEntry("UpdateInfo.xml").Open())
                 {
                     new XmlSerializer(typeof(Catalogue.UpdateInfo)).Serialize(catalogue, updateInfo);
                 }
-                using (Stream binary = zip.CreateEntry("M3_320.bin").Open())
+                using (Stream binary = zip.CreateEntry("M2_320.bin").Open())
                 {
                     binary.Write(Binary);
                 }
@@ -64,10 +59,10 @@ namespace Client.Tests
         public void APackageMadeHereOffersNoFirmwareAndTheChosenOneIsFlashedWhole()
         {
             Catalogue.UpdateInfo updateInfo = new Catalogue.UpdateInfo { Fileversion = "3", Checksum = new string('0', 512) };
-            updateInfo.AddCountry(Country("DE", Software("3.20", "M3_320.bin")));
+            updateInfo.AddCountry(Country("DE", Software("3.20", "M2_320.bin")));
             Package(updateInfo);
             BradedexM3 bradedexM3 = new BradedexM3();
-            using (DeviceStandIn.Device standIn = new DeviceStandIn.Device(15, "BRADEDEX_M3", Settings.Default.PNPDeviceID))
+            using (DeviceStandIn.Device standIn = new DeviceStandIn.Device(15, "BRADEDEX_M2", Settings.Default.PNPDeviceID))
             {
                 standIn.Start();
                 Business.Device device = new Business.Device { FirmwarePath = Directory.CreateTempSubdirectory("expand").FullName };
@@ -80,7 +75,7 @@ namespace Client.Tests
                 bradedexM3.ChooseFirmware(device, chosen, true);
 
                 Assert.Equal(Binary, File.ReadAllBytes(device.FirmwarePath));
-                Assert.Equal("Firmware M3_320.bin", device.FirmwareComment);
+                Assert.Equal("Firmware M2_320.bin", device.FirmwareComment);
                 Assert.True(device.ShouldReset);
                 device.FlashDevice(false);
                 Assert.Equal(Binary, standIn.Firmware);
