@@ -131,11 +131,11 @@ namespace DeviceStandIn
                     return;
                 }
                 _received.RemoveRange(0, start);
-                if (_received.Count < 5 || _received.Count < _received[3] + (_received[4] << 8) + 6)
+                int length = _received.Count < 5 ? int.MaxValue : _received[3] + (_received[4] << 8) + 6;
+                if (_received.Count < length)
                 {
                     return;
                 }
-                int length = _received[3] + (_received[4] << 8) + 6;
                 byte[] frame = _received.Take(length).ToArray();
                 if (frame.Take(length - 1).Aggregate(0, (x, b) => x ^ b) != frame[length - 1])
                 {
