@@ -53,7 +53,7 @@ namespace Client.Views
         private void DeviceButton_Click(object sender, RoutedEventArgs e)
         {
             // Opens Windows Device Manager so the user can inspect the USB connection.
-            Process.Start("devmgmt.msc");
+            Process.Start(new ProcessStartInfo { FileName = "devmgmt.msc", UseShellExecute = true });
         }
     }
 }
