@@ -94,6 +94,11 @@ namespace Client.Legacy
                     if (_package == null)
                     {
                         Check_Updates();
+                        if (_package == null)
+                        {
+                            // The server has no package of this product, or did not answer.
+                            return;
+                        }
                     }
 
                     string target = Path.Combine(_firmwareDir, _package);
