@@ -111,29 +111,34 @@ namespace BRADEDEX.Compression
             FileStream fs = File.Open(Filename, FileMode.Open);
             ZipInputStream zip = new ZipInputStream(fs);
 
-            //// first, get all the entries, stick them into string array
-            do
+            try
             {
-                ZipEntry en = zip.GetNextEntry();
-                if (en == null)
+                //// first, get all the entries, stick them into string array
+                do
                 {
-                    flag_hasmoreentries = false;
+                    ZipEntry en = zip.GetNextEntry();
+                    if (en == null)
+                    {
+                        flag_hasmoreentries = false;
+                    }
+                    else
+                    {
+                        // The array grows by one element per entry, so the cost rises with the
+                        // square of the entry count.
+                        Array.Resize(ref s_foo, s_foo.Length + 1);
+                        s_foo[s_foo.Length - 1] = en.Name;
+                    }
                 }
-                else
-                {
-                    // The array grows by one element per entry, so the cost rises with the square
-                    // of the entry count.
-                    Array.Resize(ref s_foo, s_foo.Length + 1);
-                    s_foo[s_foo.Length - 1] = en.Name;
-                }
+                while (flag_hasmoreentries);
             }
-            while (flag_hasmoreentries);
-
-            //// cleanup.
-            zip.Close();
-            fs.Close();
-            fs = null;
-            zip = null;
+            finally
+            {
+                //// cleanup, also when a damaged archive throws, so that it is not left locked.
+                zip.Close();
+                fs.Close();
+                fs = null;
+                zip = null;
+            }
             return s_foo;
         }
 
@@ -197,7 +202,7 @@ namespace BRADEDEX.Compression
                             if (entry != null && entry.Name == Filename)
                             {
                                 string sTarget = GetEntryTarget(this._s_tempdir, entry.Name);
-                                FileStream ofs = new FileStream(sTarget, FileMode.Create, FileAccess.Write);
+                                using FileStream ofs = new FileStream(sTarget, FileMode.Create, FileAccess.Write);
                                 int intsize = 1024;
                                 byte[] buf = new byte[intsize];
                                 // The write runs once after the final zero-byte read; writing zero
@@ -329,14 +334,14 @@ namespace BRADEDEX.Compression
             }
 
             // ok, we can onmow read it.
-            FileStream fs = new FileStream(SrcFile, FileMode.Open, FileAccess.Read);
-            ZipInputStream isZip = new ZipInputStream(fs);
+            using FileStream fs = new FileStream(SrcFile, FileMode.Open, FileAccess.Read);
+            using ZipInputStream isZip = new ZipInputStream(fs);
             // Only the first entry is unpacked; on an empty archive it is null and reading its
             // name throws.
             ZipEntry foo = isZip.GetNextEntry();
             // DstFile is the target directory; the entry name is appended to it and checked to
             // stay below it.
-            FileStream osFile = new FileStream(GetEntryTarget(DstFile, foo.Name), FileMode.Create, FileAccess.Write);
+            using FileStream osFile = new FileStream(GetEntryTarget(DstFile, foo.Name), FileMode.Create, FileAccess.Write);
 
             //// need a buffer to hold the data.
             byte[] s_buffer = new byte[BufferSize];
