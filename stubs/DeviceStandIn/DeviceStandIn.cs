@@ -44,6 +44,8 @@ namespace DeviceStandIn
         public int HistoryEntries { get; set; }
         /// <summary>A chunk number the device refuses, or -1.</summary>
         public int RefuseChunk { get; set; } = -1;
+        /// <summary>How many speed commands (9) arrived.</summary>
+        public int SpeedCommands { get; private set; }
         /// <summary>The last image flashed, null before.</summary>
         public byte[] Firmware { get; private set; }
         public byte UpdateAddress => (byte)(_smartHub ? 80 : 130);
@@ -164,6 +166,7 @@ namespace DeviceStandIn
             }
             if (code == 9)
             {
+                SpeedCommands++;
                 return new byte[] { 0 };
             }
             if (code == 246)

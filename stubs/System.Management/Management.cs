@@ -21,7 +21,7 @@ namespace System.Management
             _queryString = queryString;
         }
 
-        public List<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             Match query = Query.Match(_queryString);
             if (!query.Success)
@@ -29,7 +29,7 @@ namespace System.Management
                 throw new ManagementException("Invalid query: " + _queryString);
             }
 
-            List<ManagementObject> result = new List<ManagementObject>();
+            ManagementObjectCollection result = new ManagementObjectCollection();
             string wmiClass = query.Groups[1].Value;
             if (!wmiClass.Equals("Win32_SerialPort", StringComparison.OrdinalIgnoreCase) && !wmiClass.Equals("Win32_PnPEntity", StringComparison.OrdinalIgnoreCase))
             {
@@ -55,6 +55,16 @@ namespace System.Management
             return result;
         }
 
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>
+    /// The objects a query found; disposable, as the caller frees it after each search.
+    /// </summary>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
         public void Dispose()
         {
         }

@@ -109,12 +109,19 @@ namespace Client.Tests
             }
         }
 
+        /// <summary>
+        /// Only a club system found through targetVid and targetPid is switched to 460800 baud and
+        /// back; every other device is flashed at the speed it was found at.
+        /// </summary>
         [Theory]
-        [InlineData("BRADEDEX_M3", 11)]
-        [InlineData("BRADEDEX_SMARTHUB5", 12)]
-        public void FlashDeviceSendsTheWholeFirmware(string type, int port)
+        [InlineData("BRADEDEX_M3", "PNPDeviceID", 11, 0)]
+        [InlineData("BRADEDEX_SMARTHUB5", "PNPLIVEID", 12, 0)]
+        [InlineData("BRADEDEX_LIVE_CLUBSYSTEM_BE", "PNPClubsystemID", 15, 0)]
+        [InlineData("BRADEDEX_LIVE_CLUBSYSTEM", "targetVid&targetPid", 16, 2)]
+        public void FlashDeviceSendsTheWholeFirmware(string type, string pnpSettings, int port, int speedCommands)
         {
-            using (DeviceStandIn.Device standIn = StandIn(port, type, type == "BRADEDEX_M3" ? Settings.Default.PNPDeviceID : Settings.Default.PNPLIVEID))
+            string pnp = string.Join("&", pnpSettings.Split('&').Select(name => (string)Settings.Default[name]));
+            using (DeviceStandIn.Device standIn = StandIn(port, type, pnp))
             {
                 Business.Device device = Found();
                 device.GetDeviceInfo(true);
@@ -124,6 +131,7 @@ namespace Client.Tests
 
                 Assert.Equal(firmware, standIn.Firmware);
                 Assert.Equal("4711", device.DeviceInfoAfter.Serialnumber);
+                Assert.Equal(speedCommands, standIn.SpeedCommands);
             }
         }
 

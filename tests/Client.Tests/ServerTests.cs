@@ -88,7 +88,7 @@ namespace Client.Tests
         public void UpdateLoggingPostsStartAndFinishedWithTheDeviceAndCredentials()
         {
             DeviceInfo info = new DeviceInfo(new byte[] { 0, 6, 80, 0, 3, 7, 2, 0x67, 0x12, 0, 0, (byte)'B', (byte)'E', (byte)'A', (byte)'1', 0, 0, (byte)'H', (byte)'u', (byte)'b' });
-            Credentials credentials = new Credentials { FancierFirstname = "Jan", FancierLastname = "Peeters", City = "Gent", ClubNumber = "042" };
+            Credentials credentials = new Credentials { FancierFirstname = "Jan", FancierLastname = "Peeters", City = "Gent", ClubNumber = "042", Email = "jan+duiven@example.be", ClubName = "Snel & Zeker" };
             int before = StandIns.Server.Logs.Count;
 
             Logger.UpdateStart(info, "3.12", credentials);
@@ -97,9 +97,11 @@ namespace Client.Tests
             Assert.Equal(before + 2, StandIns.Server.Logs.Count);
             var start = StandIns.Server.Logs[before];
             Assert.Equal("start", start["act"]);
-            Assert.Equal("finished", StandIns.Server.Logs[before + 1]["act"]);
+            var finished = StandIns.Server.Logs[before + 1];
+            Assert.Equal("finished", finished["act"]);
             Assert.Equal(("4711", "3.07", "3.12", "2", "BE", "BRADEDEX_SMARTHUB5", "Hub"), (start["snr"], start["ofw"], start["nfw"], start["hwv"], start["cnt"], start["typ"], start["pro"]));
             Assert.Equal(("Jan", "Peeters", "Gent", "042"), (start["fname"], start["sname"], start["city"], start["clubnr"]));
+            Assert.All(new[] { start, finished }, log => Assert.Equal(("jan+duiven@example.be", "Snel & Zeker"), (log["email"], log["club"])));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Client.Tests
     /// </summary>
     internal static class StandIns
     {
-        public const string User = "fancier", Password = "secret";
+        public const string User = "fancier", Password = "se&cr+et%";
 
         public static string Packages;
         public static string BaseAddress;

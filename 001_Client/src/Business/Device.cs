@@ -369,7 +369,7 @@ namespace Client.Business
                 this.Connect();
             }
 
-            if (_clubSystemDefaultConnectionFound && this._deviceInfoBefore.DeviceType == DeviceType.BRADEDEX_LIVE_CLUBSYSTEM || _deviceInfoBefore.DeviceType == DeviceType.BRADEDEX_LIVE_CLUBSYSTEM_BE)
+            if (_clubSystemDefaultConnectionFound && (this._deviceInfoBefore.DeviceType == DeviceType.BRADEDEX_LIVE_CLUBSYSTEM || _deviceInfoBefore.DeviceType == DeviceType.BRADEDEX_LIVE_CLUBSYSTEM_BE))
             {
                 var setSpeed = new Command
                 {
@@ -557,9 +557,10 @@ namespace Client.Business
                 // First search: serial ports whose PnP ID contains one of the configured IDs.
                 // PNPDeviceID and PNPClubsystemID leave both flags false; PNPLIVEID or PNPSH4ID
                 // sets the SmartHub flag.
-                var searcher = new ManagementObjectSearcher("Select * from WIN32_SerialPort");
+                using var searcher = new ManagementObjectSearcher("Select * from WIN32_SerialPort");
+                using var serialPorts = searcher.Get();
 
-                foreach (ManagementObject item in searcher.Get())
+                foreach (ManagementObject item in serialPorts)
                 {
                     if (item.GetPropertyValue("PNPDeviceID").ToString().Contains(Settings.Default.PNPDeviceID))
                     {
@@ -594,8 +595,9 @@ namespace Client.Business
                 // "COM5".
                 using (var searcher2 = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%)'"))
                 {
+                    using var pnpEntities = searcher2.Get();
 
-                    foreach (ManagementObject device in searcher2.Get())
+                    foreach (ManagementObject device in pnpEntities)
                     {
                         var pnpDeviceId = device["PNPDeviceID"]?.ToString();
                         var name = device["Name"]?.ToString();
@@ -850,14 +852,23 @@ namespace Client.Business
             Logger.UpdateStart(this.DeviceInfoBefore, this.FirmwareComment, this.Credentials);
 
             /** UPDATE */
-            this.FirmwareUpdateInitialize();
+            try
+            {
+                this.FirmwareUpdateInitialize();
 
-            // Order matters: Initialize reads the file and sets FirmwareData, SendData transfers
-            // it, and Start closes the port. The start log has already been sent, so if any step
-            // throws, the finished log is never sent.
-            this.FirmwareUpdateSendData();
+                // Order matters: Initialize reads the file and sets FirmwareData, SendData transfers
+                // it, and Start closes the port. The start log has already been sent, so if any step
+                // throws, the finished log is never sent.
+                this.FirmwareUpdateSendData();
 
-            this.FirmwareUpdateStart();
+                this.FirmwareUpdateStart();
+            }
+            finally
+            {
+                // A step that throws leaves the port open; it is closed here too, so that the device
+                // can be opened again.
+                this.Close();
+            }
 
             // Found is cleared so FindDevice searches again instead of returning at once.
             this.Found = false;

@@ -73,7 +73,7 @@ namespace Client.Legacy
         /// </summary>
         public bool send_start_log(string client, string product, string serialnumer, string old_firmware, string new_firmware, string hardwareversion, string country, string type, string FancierFirstName, string FancierSecondName, string Street, string ZIP, string City, string Email, string ClubName, string ClubNumber)
         {
-            string post_data = "usr=" + _s_username + "&pwd=" + _s_password + "&act=start&cli=" + client + "&pro=" + product + "&snr=" + serialnumer + "&ofw=" + old_firmware + "&nfw=" + new_firmware + "&hwv=" + hardwareversion + "&cnt=" + country + "&typ=" + type + "&fname=" + FancierFirstName + "&club=" + ClubName + "&sname=" + FancierSecondName + "&street=" + Street + "&zip=" + ZIP + "&city=" + City + "&email=" + Email + "&clubnr=" + ClubNumber;
+            string post_data = "usr=" + WebUtility.UrlEncode(_s_username) + "&pwd=" + WebUtility.UrlEncode(_s_password) + "&act=start&cli=" + WebUtility.UrlEncode(client) + "&pro=" + WebUtility.UrlEncode(product) + "&snr=" + WebUtility.UrlEncode(serialnumer) + "&ofw=" + WebUtility.UrlEncode(old_firmware) + "&nfw=" + WebUtility.UrlEncode(new_firmware) + "&hwv=" + WebUtility.UrlEncode(hardwareversion) + "&cnt=" + WebUtility.UrlEncode(country) + "&typ=" + WebUtility.UrlEncode(type) + "&fname=" + WebUtility.UrlEncode(FancierFirstName) + "&club=" + WebUtility.UrlEncode(ClubName) + "&sname=" + WebUtility.UrlEncode(FancierSecondName) + "&street=" + WebUtility.UrlEncode(Street) + "&zip=" + WebUtility.UrlEncode(ZIP) + "&city=" + WebUtility.UrlEncode(City) + "&email=" + WebUtility.UrlEncode(Email) + "&clubnr=" + WebUtility.UrlEncode(ClubNumber);
 
             try
             {
@@ -96,7 +96,7 @@ namespace Client.Legacy
         /// </summary>
         public bool send_finished_log(string client, string product, string serialnumer, string old_firmware, string new_firmware, string hardwareversion, string country, string type, string FancierFirstName, string FancierSecondName, string Street, string ZIP, string City, string Email, string ClubName, string ClubNumber)
         {
-            string post_data = "usr=" + _s_username + "&pwd=" + _s_password + "&act=finished&cli=" + client + "&pro=" + product + "&snr=" + serialnumer + "&ofw=" + old_firmware + "&nfw=" + new_firmware + "&hwv=" + hardwareversion + "&cnt=" + country + "&typ=" + type + "&fname=" + FancierFirstName + "&club=" + ClubName + "&sname=" + FancierSecondName + "&street=" + Street + "&zip=" + ZIP + "&city=" + City  + "&email=" + Email + "&clubnr=" + ClubNumber;
+            string post_data = "usr=" + WebUtility.UrlEncode(_s_username) + "&pwd=" + WebUtility.UrlEncode(_s_password) + "&act=finished&cli=" + WebUtility.UrlEncode(client) + "&pro=" + WebUtility.UrlEncode(product) + "&snr=" + WebUtility.UrlEncode(serialnumer) + "&ofw=" + WebUtility.UrlEncode(old_firmware) + "&nfw=" + WebUtility.UrlEncode(new_firmware) + "&hwv=" + WebUtility.UrlEncode(hardwareversion) + "&cnt=" + WebUtility.UrlEncode(country) + "&typ=" + WebUtility.UrlEncode(type) + "&fname=" + WebUtility.UrlEncode(FancierFirstName) + "&club=" + WebUtility.UrlEncode(ClubName) + "&sname=" + WebUtility.UrlEncode(FancierSecondName) + "&street=" + WebUtility.UrlEncode(Street) + "&zip=" + WebUtility.UrlEncode(ZIP) + "&city=" + WebUtility.UrlEncode(City)  + "&email=" + WebUtility.UrlEncode(Email) + "&clubnr=" + WebUtility.UrlEncode(ClubNumber);
 
             try
             {
@@ -119,7 +119,7 @@ namespace Client.Legacy
             {
                 // act=test only checks the credentials, and the server must answer exactly
                 // "test=true".
-                string post_data = "usr=" + username + "&pwd=" + password + "&act=test";
+                string post_data = "usr=" + WebUtility.UrlEncode(username) + "&pwd=" + WebUtility.UrlEncode(password) + "&act=test";
                 string ret = _post_data(_s_interface_address, post_data);
                 if (ret == "test=true")
                 {
@@ -148,15 +148,15 @@ namespace Client.Legacy
             // ContentLength is the UTF-8 byte count, not the character count, so values with
             // non-ASCII letters are sent in full.
             req.ContentLength = send.Length;
-            Stream sout = req.GetRequestStream();
+            using Stream sout = req.GetRequestStream();
             sout.Write(send, 0, send.Length);
             // The body has to be written and its stream closed before GetResponse sends the
             // request.
             sout.Close();
             req.Proxy.Credentials = CredentialCache.DefaultCredentials;
-            WebResponse ret = req.GetResponse();
-            Stream sin = ret.GetResponseStream();
-            StreamReader sr = new StreamReader(sin);
+            using WebResponse ret = req.GetResponse();
+            using Stream sin = ret.GetResponseStream();
+            using StreamReader sr = new StreamReader(sin);
             string returnvalue = sr.ReadToEnd();
             sr.Close();
             sin.Close();

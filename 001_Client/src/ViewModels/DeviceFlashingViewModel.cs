@@ -46,12 +46,14 @@ namespace Client.ViewModels
                 StatusError = "";
                 StatusInformation = "UPDATE COMPLETE. YOU CAN NOW DISCONNECT THE DEVICE.";
                 NextButtonEnabled = true;
+                ProgressBarRunning = false;
             }
             catch(Exception ex)
             {
                 Console.WriteLine(ex.Message);
                 StatusError = ex.Message;
                 NextButtonEnabled = true;
+                ProgressBarRunning = false;
             }
         }
     }

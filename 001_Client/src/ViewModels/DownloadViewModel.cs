@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO.Compression;
+using System.Threading;
 using System.Windows;
 using System.Xml.Serialization;
 
@@ -47,9 +48,11 @@ namespace Client.ViewModels
 
         private void DeloymentClientUpdate(object sender, DoWorkEventArgs e)
         {
-            // UpdateCounter counts the downloads still running. It rises for each available update
-            // and falls in the completion handler.
-            UpdateCounter = 0;
+            // UpdateCounter counts the downloads still running, plus one that this loop holds until
+            // it has checked every product, so a download that completes early cannot end the page.
+            // It rises for each available update and falls in the completion handler.
+            UpdateCounter = 1;
+            bool downloading = false;
             for (int dc = 0; dc < Deployments.Count; dc++)
             {
                 DeploymentClient deploymentClient = new DeploymentClient(Deployments[dc].DownloadProductName.ToLower(), Settings.Default.DownloadServer, Helper.GetProductDir(), Helper.GetFirmwareDir(Deployments[dc].DownloadProductName.ToUpper()));
@@ -60,7 +63,7 @@ namespace Client.ViewModels
                     case DeploymentClient.returnvalues.GENERAL_ERROR:
                         // When no download has started, only the last product closes the page. Its
                         // result picks the message, whatever the earlier products returned.
-                        if (dc == Deployments.Count - 1 && UpdateCounter == 0)
+                        if (dc == Deployments.Count - 1 && !downloading)
                         {
                             StatusInformation = "Could not connect to release server";
                             NextButtonEnabled = true;
@@ -69,7 +72,7 @@ namespace Client.ViewModels
                         }
                         break;
                     case DeploymentClient.returnvalues.NO_UPDATE_AVAILABLE:
-                        if (dc == Deployments.Count - 1 && UpdateCounter == 0)
+                        if (dc == Deployments.Count - 1 && !downloading)
                         {
                             StatusInformation = "Synchronizing with www.vendor.example finished";
                             NextButtonEnabled = true;
@@ -81,7 +84,8 @@ namespace Client.ViewModels
                     // the branches above.
                     case DeploymentClient.returnvalues.UPDATE_AVAILABLE:
                         StatusInformation = "Synchronizing with www.vendor.example";
-                        UpdateCounter++;
+                        downloading = true;
+                        Interlocked.Increment(ref UpdateCounter);
                         // The handler is attached before UpdateAsync so that a fast completion is
                         // not missed.
                         deploymentClient.UpdateComplete += DeloymentClientUpdateComplete;
@@ -91,14 +95,20 @@ namespace Client.ViewModels
                         break;
                 }
             }
+
+            // Releases the loop's own count: the last download to complete ends the page, or this
+            // call does when all have completed already.
+            if (downloading)
+            {
+                DeloymentClientUpdateComplete(this, EventArgs.Empty);
+            }
         }
 
         private void DeloymentClientUpdateComplete(object sender, EventArgs e)
         {
             // The page advances only when the last running download finishes. For example, with
             // two updates the next event fires after the second completes.
-            UpdateCounter--;
-            if (UpdateCounter == 0)
+            if (Interlocked.Decrement(ref UpdateCounter) == 0)
             {
                 StatusInformation = "Synchronizing with www.vendor.example finished";
                 NextButtonEnabled = true;
