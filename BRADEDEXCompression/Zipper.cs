@@ -105,7 +105,7 @@ namespace BRADEDEX.Compression
         private string[] GetZippedEntries(string Filename)
         {
             bool flag_hasmoreentries = true;
-            string[] s_foo = new string[0];
+            string[] sa_entries = new string[0];
             // The whole archive is scanned in order; names are collected in archive order, folder
             // entries included.
             FileStream fs = File.Open(Filename, FileMode.Open);
@@ -125,8 +125,8 @@ namespace BRADEDEX.Compression
                     {
                         // The array grows by one element per entry, so the cost rises with the
                         // square of the entry count.
-                        Array.Resize(ref s_foo, s_foo.Length + 1);
-                        s_foo[s_foo.Length - 1] = en.Name;
+                        Array.Resize(ref sa_entries, sa_entries.Length + 1);
+                        sa_entries[sa_entries.Length - 1] = en.Name;
                     }
                 }
                 while (flag_hasmoreentries);
@@ -139,7 +139,7 @@ namespace BRADEDEX.Compression
                 fs = null;
                 zip = null;
             }
-            return s_foo;
+            return sa_entries;
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace BRADEDEX.Compression
                 {
                     // The entry is read a second time below through a sequential stream that scans
                     // the archive for the matching name.
-                    Stream foo = zfs.GetInputStream(ze);
+                    Stream entryStream = zfs.GetInputStream(ze);
                     FileStream fs = null;
                     ZipInputStream isZip = null;
                     try
@@ -304,13 +304,13 @@ namespace BRADEDEX.Compression
             }
 
             //// we now remove all the older archives.
-            foreach (string foo in saArchives)
+            foreach (string sArchive in saArchives)
             {
                 // Every file matched by the extension pattern other than the kept one is deleted,
                 // whether or not its name held a date.
-                if (foo != sNewestArchive)
+                if (sArchive != sNewestArchive)
                 {
-                    File.Delete(foo);
+                    File.Delete(sArchive);
                 }
             }
 
@@ -338,10 +338,10 @@ namespace BRADEDEX.Compression
             using ZipInputStream isZip = new ZipInputStream(fs);
             // Only the first entry is unpacked; on an empty archive it is null and reading its
             // name throws.
-            ZipEntry foo = isZip.GetNextEntry();
+            ZipEntry entry = isZip.GetNextEntry();
             // DstFile is the target directory; the entry name is appended to it and checked to
             // stay below it.
-            using FileStream osFile = new FileStream(GetEntryTarget(DstFile, foo.Name), FileMode.Create, FileAccess.Write);
+            using FileStream osFile = new FileStream(GetEntryTarget(DstFile, entry.Name), FileMode.Create, FileAccess.Write);
 
             //// need a buffer to hold the data.
             byte[] s_buffer = new byte[BufferSize];

@@ -658,7 +658,7 @@ namespace Client.Business
                         this.Connect();
                     }
 
-                    var digipeaterIdCommand = new Command
+                    var firstFileCommand = new Command
                     {
                         StartDelemiter = Command.StartDelemiters.LOCO,
                         CommandAddress = 129,
@@ -666,18 +666,18 @@ namespace Client.Business
                         CommandData = new byte[] { 0x00, 0x68, 0x69, 0x73, 0x74, 0x6F, 0x72, 0x79, 0x2F, 0x00 }
                     };
 
-                    if (this.commanderCOM.SendCommand(digipeaterIdCommand))
+                    if (this.commanderCOM.SendCommand(firstFileCommand))
                     {
-                        var receivedDigipeaterIdCommand = this.commanderCOM.ReceiveCommand();
+                        var receivedFirstFileCommand = this.commanderCOM.ReceiveCommand();
                         // No reply ends the method without updating DeviceHistoryEntries, so the
                         // previous value stays.
-                        if (receivedDigipeaterIdCommand == null)
+                        if (receivedFirstFileCommand == null)
                         {
                             return;
                         }
                         // A non-zero status ends the loop with counter still 0, so the count
                         // becomes 0.
-                        if (receivedDigipeaterIdCommand.CommandData[0] != 0)
+                        if (receivedFirstFileCommand.CommandData[0] != 0)
                         {
                             retries = -1;
                             continue;

@@ -41,12 +41,12 @@ namespace Client.ViewModels
         public void Start()
         {
             BackgroundWorker aWorker = new BackgroundWorker();
-            aWorker.DoWork += new DoWorkEventHandler(DeloymentClientUpdate);
+            aWorker.DoWork += new DoWorkEventHandler(DeploymentClientUpdate);
             aWorker.RunWorkerAsync();
             return;
         }
 
-        private void DeloymentClientUpdate(object sender, DoWorkEventArgs e)
+        private void DeploymentClientUpdate(object sender, DoWorkEventArgs e)
         {
             // UpdateCounter counts the downloads still running, plus one that this loop holds until
             // it has checked every product, so a download that completes early cannot end the page.
@@ -88,7 +88,7 @@ namespace Client.ViewModels
                         Interlocked.Increment(ref UpdateCounter);
                         // The handler is attached before UpdateAsync so that a fast completion is
                         // not missed.
-                        deploymentClient.UpdateComplete += DeloymentClientUpdateComplete;
+                        deploymentClient.UpdateComplete += DeploymentClientUpdateComplete;
                         deploymentClient.UpdateAsync(false);
                         break;
                     default:
@@ -100,11 +100,11 @@ namespace Client.ViewModels
             // call does when all have completed already.
             if (downloading)
             {
-                DeloymentClientUpdateComplete(this, EventArgs.Empty);
+                DeploymentClientUpdateComplete(this, EventArgs.Empty);
             }
         }
 
-        private void DeloymentClientUpdateComplete(object sender, EventArgs e)
+        private void DeploymentClientUpdateComplete(object sender, EventArgs e)
         {
             // The page advances only when the last running download finishes. For example, with
             // two updates the next event fires after the second completes.
