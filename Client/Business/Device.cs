@@ -333,13 +333,11 @@ namespace Client.Business
             // SmartHub sends 00 01 11 70 AB CD and others send 70 11 01 00 CD AB.
             if (_deviceInfoBefore.DeviceType == DeviceType.BRADEDEX_SMARTHUB5 || _deviceInfoBefore.DeviceType == DeviceType.BRADEDEX_SMARTHUB4)
             {
-                byte[] data = new byte[] { (byte)(this.FirmwareData.Length >> 24 & 0xff), (byte)(this.FirmwareData.Length >> 16 & 0xff), (byte)(this.FirmwareData.Length >> 8 & 0xff), (byte)(this.FirmwareData.Length & 0xff), (byte)(this.FirmwareCrc >> 8 & 0xff), (byte)(this.FirmwareCrc & 0xff) };
-                updateInitializeCommand.CommandData = data;
+                updateInitializeCommand.CommandData = new byte[] { (byte)(this.FirmwareData.Length >> 24 & 0xff), (byte)(this.FirmwareData.Length >> 16 & 0xff), (byte)(this.FirmwareData.Length >> 8 & 0xff), (byte)(this.FirmwareData.Length & 0xff), (byte)(this.FirmwareCrc >> 8 & 0xff), (byte)(this.FirmwareCrc & 0xff) };
             }
             else
             {
-                byte[] data = new byte[] { (byte)(this.FirmwareData.Length & 0xFF), (byte)(this.FirmwareData.Length >> 8 & 0xFF), (byte)(this.FirmwareData.Length >> 16 & 0xFF), (byte)(this.FirmwareData.Length >> 24 & 0xFF), (byte)(this.FirmwareCrc & 0xFF), (byte)(this.FirmwareCrc >> 8 & 0xFF) };
-                updateInitializeCommand.CommandData = data;
+                updateInitializeCommand.CommandData = new byte[] { (byte)(this.FirmwareData.Length & 0xFF), (byte)(this.FirmwareData.Length >> 8 & 0xFF), (byte)(this.FirmwareData.Length >> 16 & 0xFF), (byte)(this.FirmwareData.Length >> 24 & 0xFF), (byte)(this.FirmwareCrc & 0xFF), (byte)(this.FirmwareCrc >> 8 & 0xFF) };
             }
             if (this.commanderCOM.SendCommand(updateInitializeCommand))
             {
@@ -604,7 +602,7 @@ namespace Client.Business
 
                         if (pnpDeviceId != null && pnpDeviceId.Contains(Settings.Default.targetVid) && pnpDeviceId.Contains(Settings.Default.targetPid))
                         {
-                            var match = System.Text.RegularExpressions.Regex.Match(name, @"\(COM\d+\)");
+                            var match = Regex.Match(name, @"\(COM\d+\)");
                             if (match.Success)
                             {
                                 this._smarthubFound = false;
@@ -732,7 +730,7 @@ namespace Client.Business
                         if (this.commanderCOM.SendCommand(openFileCommand))
                         {
                             // This reply is not checked.
-                            var receivedOpenFileCommand = this.commanderCOM.ReceiveCommand();
+                            this.commanderCOM.ReceiveCommand();
                         }
                         else
                         {

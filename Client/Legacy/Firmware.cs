@@ -31,7 +31,7 @@ namespace Client.Legacy
                 {
                     int majorversion = int.Parse(match.Groups[1].Value);
                     subversion = int.Parse(match.Groups[2].Value);
-                    return (double)majorversion + (double)subversion / Math.Pow(10, match.Groups[2].Value.Length);
+                    return majorversion + subversion / Math.Pow(10, match.Groups[2].Value.Length);
                 }
                 else
                 {

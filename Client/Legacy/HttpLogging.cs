@@ -142,8 +142,7 @@ namespace Client.Legacy
         {
             WebRequest req = WebRequest.Create(url);
             req.Method = "POST";
-            string postData = data;
-            byte[] send = Encoding.UTF8.GetBytes(postData);
+            byte[] send = Encoding.UTF8.GetBytes(data);
             req.ContentType = "application/x-www-form-urlencoded";
             // ContentLength is the UTF-8 byte count, not the character count, so values with
             // non-ASCII letters are sent in full.

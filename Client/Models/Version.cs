@@ -63,7 +63,7 @@ namespace Client.Models
         private void generateRealVersion()
         {
             // "2.5" gives 2.05 and "2.50" gives 2.5, so "2.5" and "2.05" compare as equal.
-            this._realVersion = Convert.ToDouble(this._major) + (Convert.ToDouble(this._minor) / 100.0);
+            this._realVersion = this._major + (this._minor / 100.0);
         }               
     }
 }

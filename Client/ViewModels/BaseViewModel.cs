@@ -117,7 +117,7 @@ namespace Client.ViewModels
 		/// </summary>
 		public BaseViewModel(Window view) 
         {
-            view.Title = "BRADEDEX Device Download v" + Business.Helper.GetAppVersion(false);
+            view.Title = "BRADEDEX Device Download v" + Helper.GetAppVersion(false);
             view.Height = Settings.Default.WindowHeight; 
             view.Width  = Settings.Default.WindowWidth;
         }

@@ -54,7 +54,7 @@ namespace Client.ViewModels
 
             // Above the configured history limit, the device is marked for factory reset and no
             // firmware list is offered.
-            if (Device.DeviceHistoryEntries > Properties.Settings.Default.MaxHistoryFiles)
+            if (Device.DeviceHistoryEntries > Settings.Default.MaxHistoryFiles)
             {
                 ProgressBarRunning = false;
                 Device.NeedsFactoryReset = true;
