@@ -1,5 +1,4 @@
 using BRADEDEX.Communication;
-using BRADEDEX.UpdateInfo;
 using Client.Properties;
 using System;
 using System.Diagnostics;

@@ -1,4 +1,3 @@
-using Client.Business;
 using System;
 
 namespace Client.Models

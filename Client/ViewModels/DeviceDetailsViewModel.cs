@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Client.Business;
-using Client.Models;
 
 
 namespace Client.ViewModels

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using Client.Business;
-using Client.Models;
-using System.Windows;
 
 namespace Client.ViewModels
 {

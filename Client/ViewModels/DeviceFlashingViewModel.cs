@@ -1,15 +1,6 @@
 using Client.Business;
-using Client.Legacy;
-using Client.Models;
-using Client.Properties;
-using Client.Views;
 using System;
 using System.ComponentModel;
-using System.IO.Compression;
-using System.IO.Ports;
-using System.Windows;
-using System.Windows.Threading;
-using System.Xml.Serialization;
 
 namespace Client.ViewModels
 {

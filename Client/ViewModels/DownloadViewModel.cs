@@ -2,14 +2,10 @@ using Client.Business;
 using Client.Legacy;
 using Client.Models;
 using Client.Properties;
-using Client.Views;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO.Compression;
 using System.Threading;
-using System.Windows;
-using System.Xml.Serialization;
 
 namespace Client.ViewModels
 {

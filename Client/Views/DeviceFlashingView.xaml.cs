@@ -1,8 +1,6 @@
 using Client.ViewModels;
 using Client.Business;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Markup;
 
 namespace Client.Views
 {

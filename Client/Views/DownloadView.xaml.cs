@@ -1,11 +1,6 @@
 using System.Windows;
-using System.Windows.Controls;
 using Client.Business;
 using Client.ViewModels;
-using Client.Models;
-using Client.Properties;
-using System.IO.Compression;
-using System.Xml.Serialization;
 
 
 namespace Client.Views

@@ -1,8 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-
-using Client.Business;
 using Client.ViewModels;
 using System.Diagnostics;
 

@@ -1,6 +1,5 @@
 using Client.Business;
 using Client.Properties;
-using DeviceStandIn;
 using System;
 using System.IO;
 using System.Linq;
